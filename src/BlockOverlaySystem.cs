@@ -181,13 +181,6 @@ internal class BlockOverlaySystem : ModSystem
             return [];
         }
 
-        // Clutter blocks share one code and keep their variant in the type attribute, so any
-        // clutter variant code also adds the shared code.
-        if (blockSearchCodes.Any(code => code.StartsWith("game:clutter-")))
-        {
-            blockSearchCodes.Add("game:clutter");
-        }
-
         var loadedChunks = _api.World.LoadedChunkIndices.ToArray();
         var chunkCount = loadedChunks.Length;
         // Chunks are 32 blocks per side, so chunk (3, 1, -2) starts at block (96, 32, -64).
@@ -279,7 +272,9 @@ internal class BlockOverlaySystem : ModSystem
             return;
         }
 
-        var clutterSearch = blockSearchCodes.Contains("game:clutter");
+        // Clutter blocks share one code and keep their variant in the type attribute, so a clutter
+        // variant code is matched against that attribute.
+        var clutterSearch = blockSearchCodes.Any(code => code.StartsWith("game:clutter-"));
         var found = false;
         _api.World.BulkBlockAccessor.WalkBlocks(startBlockPos.AsBlockPos(), endPos.AsBlockPos(), (block, x, y, z) =>
         {

@@ -91,6 +91,24 @@ namespace BlockOverlay.Util
                 });
         }
 
+        /// <summary>
+        /// Clutter blocks share the code game:clutter and keep their variant in the type attribute, so each type
+        /// becomes a group of its own with the code game:clutter-type, which the scan matches against that attribute.
+        /// </summary>
+        private static IEnumerable<CodeSearchGroup> GetClutter(ICoreClientAPI api)
+        {
+            return api.World.Blocks
+                .Where(b => b.Code != null && b.Code.Domain.Equals("game") && b.Code.Path.Equals("clutter"))
+                .Select(b => b.Attributes["type"].AsString())
+                .Distinct()
+                .Select(type => new CodeSearchGroup
+                {
+                    SearchCategory = SearchCategory.Block,
+                    Name = Lang.GetMatching("game:block-clutter-" + type),
+                    Codes = ["game:clutter-" + type]
+                });
+        }
+
         public IEnumerable<CodeSearchGroup> FilterBlocksBySearchText(ICoreClientAPI api, string text)
         {
             // Built on the first search and rebuilt whenever empty, including after Dispose. This
