@@ -27,6 +27,10 @@ public class EntityDotTests : HostTest
         Host.Run(0);
         Assert.True(Host.LastFrame.Single().X > dot.X);
 
+        ModSystem.Config.ShouldShowEntityLines = true;
+        Host.Run(0);
+        Assert.Equal(["line", "2d"], Host.LastFrame.Select(c => c.Kind));
+
         near.Alive = false;
         RunUntil(() => Host.LastFrame.Count == 0);
     }

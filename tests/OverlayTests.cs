@@ -55,12 +55,15 @@ public class OverlayTests : HostTest
         Start("""{ "Colors": { "ovtest-own": "#ff0000" } }""");
         Host.PlaceBlock("game:ore-poor-galena-ovtest", 16, 16, 30);
         Host.PlaceBlock("game:ore-poor-galena-ovtest-own", 16, 16, 5);
-        Search(SearchCategory.Block, "game:ore-poor-galena-ovtest", "game:ore-poor-galena-ovtest-own");
+        // Without a colour of its own, a block takes its texture colour mixed with white and lifted to 140 of 255.
+        Host.PlaceBlock("game:ovtest-plain", 30, 16, 5, color: ColorUtil.ToRgba(255, 0, 0, 0));
+        Search(SearchCategory.Block, "game:ore-poor-galena-ovtest", "game:ore-poor-galena-ovtest-own", "game:ovtest-plain");
 
         OpenOverlayAndScan();
 
         var outlines = Host.LastFrame.Where(c => c.Kind == "mesh").ToList();
-        Assert.Equal(2, outlines.Count);
+        Assert.Equal(3, outlines.Count);
+        Assert.Contains(outlines, c => c.Color.Zip(ColorUtil.Hex2Doubles("#8c8c8c")).All(p => Math.Abs(p.First - p.Second) < 1e-6));
         Assert.Contains(outlines, c => c.Color.Zip(ColorUtil.Hex2Doubles("#636273")).All(p => Math.Abs(p.First - p.Second) < 1e-6));
         Assert.Contains(outlines, c => c.Color.SequenceEqual(ColorUtil.Hex2Doubles("#ff0000")));
         var label = Assert.Single(Host.LastFrame, c => c.Kind == "2d");

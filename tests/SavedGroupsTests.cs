@@ -35,6 +35,7 @@ public class SavedGroupsTests : HostTest
     public void NewGroupsHoldTheActiveListAndRenamesNeedAName()
     {
         Assert.Equal(["No saved groups"], GroupNames);
+        Assert.False(Host.Click("Delete"));
 
         Host.Click("New");
         Assert.Equal(["Unnamed group 1"], GroupNames);

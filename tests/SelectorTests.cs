@@ -1,5 +1,6 @@
 using System.Linq;
 using BlockOverlay.Gui;
+using Vintagestory.API.Config;
 using Xunit;
 
 namespace BlockOverlay.Tests;
@@ -22,15 +23,23 @@ public class SelectorTests : HostTest
     [Fact]
     public void SearchListsGroupsByNameCodeAndClutterType()
     {
-        Host.Type("searchInput", "ore-poor-seltest");
-        Assert.Contains("game:block-ore-poor-seltest-granite", Buttons);
+        // Names come from the language table, read when the first search builds the cache. Variants that translate
+        // to the same name are one group.
+        Lang.Load("game", """{ "block-ore-*-seltest-granite": "Seltest ore" }""");
+        Host.Type("searchInput", "SELTEST ORE");
+        Assert.Contains("Seltest ore", Buttons);
         Host.Type("searchInput", "seltest-wolf");
         Assert.Contains("game:item-creature-seltest-wolf", Buttons);
         Host.Type("searchInput", "selbarrel");
         Assert.Contains("game:block-clutter-selbarrel", Buttons);
+        Host.Click("game:block-clutter-selbarrel");
+        Host.Type("searchInput", "ore-rich-seltest");
+        Host.Click("Seltest ore");
+        Assert.Equal(["game:clutter-selbarrel", "game:ore-poor-seltest-granite,game:ore-rich-seltest-granite"],
+                     ModSystem.SearchGroups.Select(g => string.Join(",", g.Codes.Order())));
 
         Host.Type("searchInput", "s");
-        Assert.Equal(["Scan", "Saved groups", "Save to group"], Buttons);
+        Assert.Equal(["Remove game:block-clutter-selbarrel", "Remove Seltest ore", "Scan", "Saved groups", "Save to group"], Buttons);
 
         // A domain search gives one group per code, named by the code.
         Host.Type("searchInput", "game:ore-");
