@@ -96,13 +96,13 @@ public interface IRenderer : IDisposable
     void OnRenderFrame(float deltaTime, EnumRenderStage stage);
 }
 
+/// <summary>
+/// Renderers run stage by stage in this order.
+/// </summary>
 public enum EnumRenderStage
 {
-    Before,
-    Opaque,
     AfterFinalComposition,
-    Ortho,
-    Done
+    Ortho
 }
 
 public enum EnumShaderProgram

@@ -19,8 +19,7 @@ namespace Vintagestory.API.Common
     public enum EnumAppSide
     {
         Server = 1,
-        Client = 2,
-        Universal = 3
+        Client = 2
     }
 
     public delegate bool ActionConsumable();
