@@ -11,11 +11,14 @@ namespace BlockOverlay.Tests;
 /// </summary>
 public class OverlayTests : HostTest
 {
-    private void OpenOverlayAndScan()
+    /// <summary>
+    /// Until the outlines are drawn and the header, which refreshes every 200 ms, shows the finished scan.
+    /// </summary>
+    private void OpenOverlayAndScan(int groups)
     {
         Host.MovePlayer(16, 16, 40);
         Assert.True(Host.PressKey("]"));
-        RunUntil(() => Header.StartsWith("Groups found") && !Header.Contains('[') && Host.LastFrame.Any(c => c.Kind == "mesh"));
+        RunUntil(() => Header.StartsWith($"Groups found: {groups}\n") && !Header.Contains('[') && Host.LastFrame.Any(c => c.Kind == "mesh"));
     }
 
     [Fact]
@@ -26,7 +29,7 @@ public class OverlayTests : HostTest
         Host.PlaceBlock("game:ovtest-stone", 20, 16, 30);
         Search(SearchCategory.Block, "game:ovtest-stone");
 
-        OpenOverlayAndScan();
+        OpenOverlayAndScan(2);
 
         Assert.Equal(["Groups found: 2", "Searching for 1 thing:", "• game:ovtest-stone", ""], Header.Split('\n').Select(l => l.TrimEnd('\r')));
 
@@ -59,7 +62,7 @@ public class OverlayTests : HostTest
         Host.PlaceBlock("game:ovtest-plain", 30, 16, 5, color: ColorUtil.ToRgba(255, 0, 0, 0));
         Search(SearchCategory.Block, "game:ore-poor-galena-ovtest", "game:ore-poor-galena-ovtest-own", "game:ovtest-plain");
 
-        OpenOverlayAndScan();
+        OpenOverlayAndScan(3);
 
         var outlines = Host.LastFrame.Where(c => c.Kind == "mesh").ToList();
         Assert.Equal(3, outlines.Count);
