@@ -12,6 +12,7 @@ namespace BlockOverlay.Renderers;
 internal class EntityDotRenderer : IRenderer
 {
     private readonly ICoreClientAPI _capi;
+    private readonly BlockOverlayCacheSystem _cache;
     private readonly PositionGroup _entityGroup;
     private readonly LoadedTexture _dotTexture;
 
@@ -21,9 +22,10 @@ internal class EntityDotRenderer : IRenderer
     public EntityDotRenderer(ICoreClientAPI capi, PositionGroup entityGroup)
     {
         _capi = capi;
+        _cache = capi.GetBlockOverlayCache();
         _entityGroup = entityGroup;
         // Keyed by the entity, so that disposing one creature's dot leaves the others' textures alone.
-        _dotTexture = capi.GetBlockOverlayCache().GenerateDotTexture(entityGroup.Entity.EntityId.ToString(), entityGroup.ColorRGBA);
+        _dotTexture = _cache.GenerateDotTexture(entityGroup.Entity.EntityId.ToString(), entityGroup.ColorRGBA);
     }
 
     public void OnRenderFrame(float deltaTime, EnumRenderStage stage)
@@ -43,11 +45,11 @@ internal class EntityDotRenderer : IRenderer
         }
 
         var size = _dotTexture.Width * screenPos.Scale;
-        rapi.Render2DTexture(_capi.GetBlockOverlayCache().QuadMeshRef, _dotTexture.TextureId, screenPos.X - size / 2, screenPos.Y - size / 2, size, size);
+        rapi.Render2DTexture(_cache.QuadMeshRef, _dotTexture.TextureId, screenPos.X - size / 2, screenPos.Y - size / 2, size, size);
     }
 
     public void Dispose()
     {
-        _capi.GetBlockOverlayCache().DisposeDotTexture(_dotTexture);
+        _cache.DisposeDotTexture(_dotTexture);
     }
 }
