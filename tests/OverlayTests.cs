@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using BlockOverlay.Models.Enums;
 using Vintagestory.API.MathTools;
 using Xunit;
@@ -38,6 +39,23 @@ public class OverlayTests : HostTest
         Assert.Empty(Host.Api.OpenedGuis);
         Assert.Empty(Host.Api.Renderers);
         Assert.Empty(Host.LastFrame);
+    }
+
+    [Fact]
+    public void ReopeningBeforeTheNextFrameOutlinesAgain()
+    {
+        Start();
+        Host.PlaceBlock("game:ovtest-reopen", 16, 16, 30);
+        Search(SearchCategory.Block, "game:ovtest-reopen");
+        OpenOverlayAndScan(1);
+
+        // The renderers are removed on the next frame, after the new scan has run.
+        Host.PressKey("]");
+        Assert.True(Host.PressKey("]"));
+        Thread.Sleep(500);
+        Host.Run(0);
+
+        RunUntil(() => Host.LastFrame.Any(c => c.Kind == "mesh"));
     }
 
     [Fact]

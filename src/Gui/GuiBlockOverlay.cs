@@ -251,10 +251,9 @@ class GuiBlockOverlay : HudElement  {
 
         _scanStep = ScanStep.GenerateMesh;
 
-        // Only create a new renderer if we need to
-        if (_wireframeRenderer == null) {
-          _wireframeRenderer = new WireframeRenderer(capi);
-        }
+        // Only create a new renderer if we need to. Closing the overlay sets the field to null, so
+        // this scan keeps its own reference.
+        var wireframeRenderer = _wireframeRenderer ??= new WireframeRenderer(capi);
 
         // This only queues registration on the main thread, while the wireframe update below
         // continues here on the worker thread.
@@ -264,7 +263,7 @@ class GuiBlockOverlay : HudElement  {
         // The mesh step counts only the groups from the chunk scan, and each one advances progress
         // through the callback.
         _progressTotal = groups.Count;
-        _wireframeRenderer.UpdatePositionGroups(groups, () => _progressCurrent++);
+        wireframeRenderer.UpdatePositionGroups(groups, () => _progressCurrent++);
       }, _scanCancellationTokenSource.Token);
     } catch (TaskCanceledException) {
       // Expected
@@ -282,8 +281,14 @@ class GuiBlockOverlay : HudElement  {
   }
 
   private void PopulateBlockRenderers(IEnumerable<PositionGroup> groups) {
-    // Renderers are registered and unregistered on the main thread.
+    // Renderers are registered and unregistered on the main thread, where closing the overlay
+    // cancels the scan, so a closed overlay registers nothing.
+    var token = _scanCancellationTokenSource.Token;
     capi.Event.EnqueueMainThreadTask(() => {
+      if (token.IsCancellationRequested) {
+        return;
+      }
+
       var entityGroups = groups.Where(g => g.SearchCategory == SearchCategory.Entity);
 
       // Remove any old renderers
@@ -323,7 +328,10 @@ class GuiBlockOverlay : HudElement  {
   /// </summary>
   private void RemoveAllDotRenderers() {
     // We have to remove all of the renderers, otherwise, they will stay
-    // if they're not still in scope
+    // if they're not still in scope. The field is set to null now, so that the next scan builds a
+    // fresh renderer even before this task runs.
+    var wireframeRenderer = _wireframeRenderer;
+    _wireframeRenderer = null;
     capi.Event.EnqueueMainThreadTask(() => {
       foreach (var (_, renderer) in _entityDotRenderers) {
         capi.Event.UnregisterRenderer(renderer, _dotRenderStage);
@@ -331,13 +339,11 @@ class GuiBlockOverlay : HudElement  {
       }
       _entityDotRenderers.Clear();
 
-      capi.Event.UnregisterRenderer(_wireframeRenderer, _wireframeRenderStage);
-      capi.Event.UnregisterRenderer(_wireframeRenderer, _dotRenderStage);
+      capi.Event.UnregisterRenderer(wireframeRenderer, _wireframeRenderStage);
+      capi.Event.UnregisterRenderer(wireframeRenderer, _dotRenderStage);
       _wireframeRendererRegistered = false;
 
-      _wireframeRenderer?.Dispose();
-      // Set to null so that the next scan builds a fresh renderer.
-      _wireframeRenderer = null;
+      wireframeRenderer?.Dispose();
     }, "unregister-renderers");
   }
 

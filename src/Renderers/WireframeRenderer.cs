@@ -22,6 +22,7 @@ internal class WireframeRenderer : IRenderer
     private readonly ICoreClientAPI _capi;
     private readonly Dictionary<string, LoadedTexture> _labelTextures = new();
     private List<(PositionGroup Group, FastVec3i Origin, MeshRef Mesh)> _meshes = new();
+    private bool _disposed;
 
     public double RenderOrder => 0.5;
     public int RenderRange => 9999;
@@ -33,7 +34,7 @@ internal class WireframeRenderer : IRenderer
 
     /// <summary>
     /// Runs on the scan's worker thread: the meshes are built here, and uploaded on the main thread in place of the
-    /// previous ones.
+    /// previous ones, unless the renderer has been disposed by then.
     /// </summary>
     public void UpdatePositionGroups(IEnumerable<PositionGroup> groups, Action onGroupDone)
     {
@@ -47,6 +48,11 @@ internal class WireframeRenderer : IRenderer
 
         _capi.RunOnMainThread(() =>
         {
+            if (_disposed)
+            {
+                return;
+            }
+
             DisposeMeshes();
             _meshes = built.Select(b => (b.Group, b.Origin, _capi.Render.UploadMesh(b.Mesh))).ToList();
         }, "upload-wireframes");
@@ -136,6 +142,7 @@ internal class WireframeRenderer : IRenderer
 
     public void Dispose()
     {
+        _disposed = true;
         DisposeMeshes();
         _meshes.Clear();
         foreach (var texture in _labelTextures.Values)

@@ -67,9 +67,9 @@ namespace BlockOverlay.Util
         /// </summary>
         private static double[]? FindRgbaColorForCode(AssetLocation code, IDictionary<string, string> configuredColors)
         {
-            var preferredColor = configuredColors.FirstOrDefault(pair => pair.Value != null && pair.Key.Contains('*')
+            var preferredColor = configuredColors.FirstOrDefault(pair => pair.Value != null && (pair.Key.Contains('*')
                 ? WildcardUtil.Match(pair.Key, code)
-                : code.ToString().Contains(pair.Key));
+                : code.ToString().Contains(pair.Key)));
 
             // FirstOrDefault on a dictionary gives a pair with a null Value when nothing matches.
             if (preferredColor.Value != null)
