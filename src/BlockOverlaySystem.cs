@@ -82,8 +82,8 @@ internal class BlockOverlaySystem : ModSystem
             if (File.Exists(Constants.SearchGroupStoragePath))
             {
                 var contents = File.ReadAllText(Constants.SearchGroupStoragePath);
-                var savedGroups = JsonUtil.FromString<ModSearchGroupStorage>(contents);
-                SavedSearchGroups = savedGroups.SavedGroups.ToList();
+                var storage = JsonUtil.FromString<ModSearchGroupStorage>(contents);
+                SavedSearchGroups = storage.SavedGroups.ToList();
                 // The first stored list becomes the active groups, matching ActiveSearchGroupIndex
                 // at its default of 0.
                 SearchGroups = SavedSearchGroups.FirstOrDefault()?.Groups?.ToList() ?? [];
@@ -114,16 +114,16 @@ internal class BlockOverlaySystem : ModSystem
 
         _api.StoreModConfig(Config, "blocksoverlay.json");
 
-        var directory = new FileInfo(Constants.SearchGroupStoragePath);
+        var storageFile = new FileInfo(Constants.SearchGroupStoragePath);
         // Creates the storage folder if it does not exist, before writing into it.
-        directory.Directory!.Create();
+        storageFile.Directory!.Create();
 
-        var savedGroups = new ModSearchGroupStorage
+        var storage = new ModSearchGroupStorage
         {
             SavedGroups = SavedSearchGroups
         };
 
-        File.WriteAllText(Constants.SearchGroupStoragePath, JsonUtil.ToString(savedGroups));
+        File.WriteAllText(Constants.SearchGroupStoragePath, JsonUtil.ToString(storage));
     }
 
     /// <summary>

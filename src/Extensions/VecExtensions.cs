@@ -17,9 +17,9 @@ internal static class VecExtensions
         return new Vec3i((int)vec3d.X, (int)vec3d.Y, (int)vec3d.Z);
     }
 
-    public static FastVec3i ToFastVec3i(this Vec3i vec3d)
+    public static FastVec3i ToFastVec3i(this Vec3i vec3i)
     {
-        return new FastVec3i(vec3d.X, vec3d.Y, vec3d.Z);
+        return new FastVec3i(vec3i.X, vec3i.Y, vec3i.Z);
     }
 
     public static FastVec3i ToFastVec3i(this FastVec3d vec3d)

@@ -150,12 +150,12 @@ class GuiBlockOverlay : HudElement  {
         stringBuilder.AppendLine(searchedForText);
 
         // List search queries
-        foreach (var i in _modSystem.SearchGroups) {
-          var codeCount = i.Codes.Count();
+        foreach (var searchGroup in _modSystem.SearchGroups) {
+          var codeCount = searchGroup.Codes.Count();
           // Only block searches with more than one code use the plural label.
-          var text = i.SearchCategory == SearchCategory.Block && i.Codes.Count() > 1
-            ? "• " + LangUtils.Get("label-search-result-multiple", i.Name, codeCount)
-            : "• " + LangUtils.Get("label-search-result-single", i.Name);
+          var text = searchGroup.SearchCategory == SearchCategory.Block && codeCount > 1
+            ? "• " + LangUtils.Get("label-search-result-multiple", searchGroup.Name, codeCount)
+            : "• " + LangUtils.Get("label-search-result-single", searchGroup.Name);
           stringBuilder.AppendLine(text);
         }
       }
