@@ -409,7 +409,7 @@ internal class BlockOverlaySystem : ModSystem
                         Interlocked.Increment(ref done);
                         onProgress(done, found);
 
-                        var neighborPositions = neighbors.Select(n => checkingPos.AddCopy(new FastVec3i(n.X, n.Y, n.Z)))
+                        var neighborPositions = neighbors.Select(n => checkingPos.AddCopy(n))
                             .ToArray();
 
                         touchedPositions.Add(checkingPos);

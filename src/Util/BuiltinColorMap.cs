@@ -88,12 +88,10 @@ namespace BlockOverlay.Util
                 return rgba;
             }
 
-            var color = Colors
+            return Colors
                 .FirstOrDefault(pair => pair.Key.Contains('*')
                     ? WildcardUtil.Match(pair.Key, code)
                     : code.ToString().Contains(pair.Key)).Value;
-
-            return color;
         }
 
         /// <summary>

@@ -27,11 +27,6 @@ namespace BlockOverlay.Util
 
         private IList<CodeSearchGroup> _searchableThings;
 
-        public NamedTargetCache()
-        {
-            
-        }
-
         /// <summary>
         /// Variants that translate to the same name become one group carrying all their codes.
         /// </summary>
@@ -157,8 +152,7 @@ namespace BlockOverlay.Util
                                 SearchCategory = thing.SearchCategory,
                                 Name = code,
                                 Codes = [code]
-                            }))
-                    .Select(group => group);
+                            }));
             }
 
             // Translated names are matched ignoring case.

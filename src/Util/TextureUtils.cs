@@ -20,9 +20,9 @@ namespace BlockOverlay.Util
         {
             const int radius = TextureSize / 2;
 
-            var r = (byte)(rgba[0] * 255) & 0xFF;
-            var g = (byte)(rgba[1] * 255) & 0xFF;
-            var b = (byte)(rgba[2] * 255) & 0xFF;
+            var r = (byte)(rgba[0] * 255);
+            var g = (byte)(rgba[1] * 255);
+            var b = (byte)(rgba[2] * 255);
 
             // Marker alpha is always 255, whatever the input alpha.
             var rgbaColor = ColorUtil.ToRgba(255, r, g, b);
