@@ -59,9 +59,9 @@ internal class GuiSavedGroups : GuiDialog
         double spacing = Constants.GuiElementSpacing;
         int width = 220;
         int deleteBtnSize = 60;
-        int dropdownSpacing = 3;
+        int dropdownSpacing = Constants.GuiLabelSpacing;
         double textHeight = Constants.GuiLabelHeight;
-        int dropdownHeight = 30;
+        int dropdownHeight = Constants.GuiInputHeight;
 
         var dialogBounds = ElementStdBounds.AutosizedMainDialog
                                 .WithAlignment(EnumDialogArea.LeftTop)
